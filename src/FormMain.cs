@@ -417,7 +417,7 @@ namespace SetVolumeConfig
 		private void FormMain_Load(object sender, System.EventArgs e) {
 			// Create the factory before loadSettings, because selecting the stored skin there
 			// already draws the preview through it.
-			iImagingFactory = (IImagingFactory)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("327ABDA8-072B-11D3-9D7B-0000F81EF32E")));
+			iImagingFactory = new ImagingFactory();
 
 			loadSettings();
 
@@ -698,7 +698,7 @@ namespace SetVolumeConfig
 		/// up beneath it.
 		/// </summary>
 		private string AppPath() {
-			return Path.GetDirectoryName((Assembly.GetExecutingAssembly().GetName()).CodeBase);
+			return Path.GetDirectoryName(new Uri((Assembly.GetExecutingAssembly().GetName()).CodeBase).LocalPath);
 		}
 
 		/// <summary>
