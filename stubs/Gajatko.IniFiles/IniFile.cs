@@ -42,10 +42,11 @@ namespace Gajatko.IniFiles
 			for (int i = 0; i < lines.Count; i++) {
 				string indent = preserveIndentation ? lines[i].Substring(0, lines[i].Length - lines[i].TrimStart().Length) : "";
 				string name = SectionName(lines[i]);
+				string key = KeyName(lines[i]);
 				if (name != null) {
 					lines[i] = indent + "[" + name + "]";
-				} else if (KeyName(lines[i]) != null) {
-					lines[i] = indent + KeyName(lines[i]) + "=" + Value(lines[i]);
+				} else if (key != null) {
+					lines[i] = indent + key + "=" + Value(lines[i]);
 				}
 			}
 		}
