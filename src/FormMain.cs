@@ -482,10 +482,11 @@ namespace SetVolumeConfig
 					bPreview = new Bitmap((int)imageInfo.Width, (int)imageInfo.Height);
 
 					gPreview = Graphics.FromImage(bPreview);
+					// the Graphics can't be used while its device context is held, so clear first
+					gPreview.Clear(Color.White);
 					hDC = gPreview.GetHdc();
 
 					// draw the background
-					gPreview.Clear(Color.White);
 					string location;
 					Rectangle rect = new Rectangle(0, 0, bPreview.Width, bPreview.Height);
 					iImageBackground.Draw(hDC, ref rect, IntPtr.Zero);
@@ -587,13 +588,21 @@ namespace SetVolumeConfig
 						iImage = null; // release
 					}
 
+					// release the device context, so the drawing is in the bitmap before it is copied
+					gPreview.ReleaseHdc(hDC);
+					hDC = IntPtr.Zero;
+
 					// now resize the image and create a bitmap for it
 					Size dimensions = getScaledImageDimensions(bPreview.Width, bPreview.Height, pictureBoxPreview.ClientSize.Width, pictureBoxPreview.ClientSize.Height);
 					bPreviewResized = new Bitmap(dimensions.Width, dimensions.Height);
 					gPreviewResized = Graphics.FromImage(bPreviewResized);
 					gPreviewResized.DrawImage(bPreview, new Rectangle(0, 0, bPreviewResized.Width, bPreviewResized.Height), new Rectangle(0, 0, bPreview.Width, bPreview.Height), GraphicsUnit.Pixel);
 
+					Image oldPreview = pictureBoxPreview.Image;
 					pictureBoxPreview.Image = bPreviewResized;
+					if (oldPreview != null) {
+						oldPreview.Dispose();
+					}
 				}
 			} catch (Exception) {
 				// do nothing
@@ -609,6 +618,9 @@ namespace SetVolumeConfig
 				}
 				if (gPreviewResized != null) {
 					gPreviewResized.Dispose();
+				}
+				if (bPreview != null) {
+					bPreview.Dispose();
 				}
 			}
 		} //createPreview
@@ -645,6 +657,7 @@ namespace SetVolumeConfig
 					MessageBox.Show("No skins found for your resolution.", "SetVolume - Error", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 
 					Application.Exit();
+					return;
 				}
 
 				// load, and create defaults if not existing
