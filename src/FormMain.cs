@@ -711,7 +711,7 @@ namespace SetVolumeConfig
 		/// up beneath it.
 		/// </summary>
 		private string AppPath() {
-			return Path.GetDirectoryName(new Uri((Assembly.GetExecutingAssembly().GetName()).CodeBase).LocalPath);
+			return Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
 		}
 
 		/// <summary>
